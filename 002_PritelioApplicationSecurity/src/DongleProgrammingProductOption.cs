@@ -1,0 +1,11 @@
+namespace Pritelio.Application.Security
+{
+    public enum DongleProgrammingProductOption
+    {
+        WithoutDige,
+        /// <summary>
+        /// Two programming variants for a product.
+        /// </summary>
+        WithDige
+    }
+}
