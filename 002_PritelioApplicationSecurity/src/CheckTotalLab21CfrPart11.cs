@@ -20,7 +20,7 @@ namespace Pritelio.Application.Security
     }
 
     /// <summary>
-    /// Constructed at Entry level, yet users are counted at Full level below.
+    /// Constructed at Entry level, and users are counted at Entry level below.
     /// </summary>
     public class CheckTL21CfrPart11 : ProductCheck
     {
@@ -36,7 +36,7 @@ namespace Pritelio.Application.Security
             return new HaspProductDetails
             {
                 Installed = true,
-                Users = hasp.NumberOfUsers(ProductNumber.TotalLabCfrPart11, ProductLevel.Full),
+                Users = hasp.NumberOfUsers(ProductNumber.TotalLabCfrPart11, ProductLevel.Entry),
                 Embargo = hasp.EmbargoNumber(ProductNumber.TotalLabCfrPart11),
             };
         }

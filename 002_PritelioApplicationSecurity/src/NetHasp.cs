@@ -75,8 +75,8 @@ namespace Pritelio.Application.Security
         //[returns]true if any Hasp key file is present, false if it's not
         public override bool Present()
         {
-            // Both must hold: some key must be located, and the local count query must report more
-            // than one.
+            // Both must hold: some key must be located, and the local count query must report at
+            // least one.
             return IsAnyHaspPresent() && PresentLocally();
         }
 
@@ -87,7 +87,7 @@ namespace Pritelio.Application.Security
             //callParms.value0 is zero to return qty of locally found Hasp keys 
             var callParms = new HaspCallParameters(0, 0, 0, 0);
             HaspCall(HaspService.Number, 0, callParms);
-            return callParms.Value1 > 1;   //List 0 = LPT, 1 = USB
+            return callParms.Value1 > 0;
         }
 
         //Is a Hasp key of any sort present?

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Pritelio.Application.Security
 {

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Pritelio.Application.Security
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     public static class NetworkDongleFileInstall
     {

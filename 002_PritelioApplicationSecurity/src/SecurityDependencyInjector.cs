@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 namespace Pritelio.Application.Security
 {
     /// <summary>
@@ -15,6 +15,7 @@ namespace Pritelio.Application.Security
         static SecurityDependencyInjector()
         {
             container = new UnityContainer();
+            container.RegisterType<INetworkConnection, NetworkConnection>();
         }
 
         public static IUnityContainer Container
