@@ -32,7 +32,8 @@ namespace Pritelio.ProgenesisDongleLicenser
 
 			// StartWith(true) keeps the command enabled before the first attempt, because error
 			// updates are held back until then.
-			setContactDetailsCommand = ReactiveCommand.Create(
+			setContactDetailsCommand = ReactiveCommand.Create<object, object>(
+				parameter => parameter,
 				anyErrorsObservable
 					.Select(x => !x)
 					.StartWith(true));
@@ -151,9 +152,9 @@ namespace Pritelio.ProgenesisDongleLicenser
 		public bool CustomerAddressError { get { return customerAddressError.Value; } }
 		public bool CustomerCountryError { get { return customerCountryError.Value; } }
 
-		public ReactiveCommand<object> SetContactDetailsCommand { get { return setContactDetailsCommand; } }
+		public ReactiveCommand<object, object> SetContactDetailsCommand { get { return setContactDetailsCommand; } }
 
-		readonly ReactiveCommand<object> setContactDetailsCommand;
+		readonly ReactiveCommand<object, object> setContactDetailsCommand;
 
 		public IEnumerable<string> CountryOptions
 		{

@@ -2,7 +2,6 @@ namespace Pritelio.ProgenesisDongleLicenser
 {
     using Pritelio.Application.Security;
     using Pritelio.Atlanta.Extensions;
-    using Pritelio.BaseClasses;
     using Pritelio.ProgenesisDongleLicenser.Properties;
     using ReactiveUI;
     using System;
@@ -32,10 +31,10 @@ namespace Pritelio.ProgenesisDongleLicenser
         private readonly ObservableAsPropertyHelper<DongleState> dongleState;
         private readonly ObservableAsPropertyHelper<bool> canLicenceMetlin;
         private readonly ObservableAsPropertyHelper<bool> metlinIsLicensed;
-        private readonly ReactiveCommand<object> sendSupportEmail;
-        private readonly ReactiveCommand<object> launchNetworkSetupWebpage;
-        private readonly ReactiveCommand<object> useSerialNumber;
-        private readonly ReactiveCommand<object> useMetlinSerialNumber;
+        private readonly ReactiveCommand<object, object> sendSupportEmail;
+        private readonly ReactiveCommand<object, object> launchNetworkSetupWebpage;
+        private readonly ReactiveCommand<object, object> useSerialNumber;
+        private readonly ReactiveCommand<object, object> useMetlinSerialNumber;
         /// <summary>
         /// A BehaviorSubject so CombineLatest has a value at once; a plain Subject would hold back
         /// every dongle list until the first programming.
@@ -179,19 +178,19 @@ namespace Pritelio.ProgenesisDongleLicenser
             currentDongles.Connect();
             dongleTypes.Connect();
 
-            this.sendSupportEmail = ReactiveCommand.Create();
+            this.sendSupportEmail = ReactiveCommand.Create<object, object>(parameter => parameter);
             sendSupportEmail.SubscribeChecked(
                 _ => Process.Start("mailto:support@vendor.example?subject=Problem with Progenesis Dongle Licenser"));
 
-            this.launchNetworkSetupWebpage = ReactiveCommand.Create();
+            this.launchNetworkSetupWebpage = ReactiveCommand.Create<object, object>(parameter => parameter);
             launchNetworkSetupWebpage.SubscribeChecked(
                 _ => Process.Start("http://www.vendor.example/dongles/network-setup/"));
 
-            this.useSerialNumber =  ReactiveCommand.Create();
+            this.useSerialNumber =  ReactiveCommand.Create<object, object>(parameter => parameter);
             useSerialNumber.SubscribeChecked(
                 _ => this.AskForSerialNumber(contactDetailsViewModel, uiScheduler, parentWindow, string.Empty, Resources.SerialNumber));
 
-            this.useMetlinSerialNumber = ReactiveCommand.Create();
+            this.useMetlinSerialNumber = ReactiveCommand.Create<object, object>(parameter => parameter);
             // The activation code is asked for only after the licence dialog returns true;
             // cancelling or closing it does nothing.
             useMetlinSerialNumber.SubscribeChecked(
@@ -407,7 +406,7 @@ namespace Pritelio.ProgenesisDongleLicenser
             return determinedProducts.IsSubsetOf(products);
         }
         
-        private static XElement ProductDumpFromDongle()
+        internal static XElement ProductDumpFromDongle()
         {
             try
             {

@@ -15,7 +15,8 @@ namespace Pritelio.ProgenesisDongleLicenser
 
             // Continue is enabled once either box is ticked; the value sent is whether the
             // agreement was accepted.
-            continueCommand = ReactiveCommand.Create(
+            continueCommand = ReactiveCommand.Create<object, object>(
+                parameter => parameter,
                 this.WhenAnyValue(me => me.Accepted, me => me.Rejected, (a, r) => a || r),
                 null);
 
@@ -44,7 +45,7 @@ namespace Pritelio.ProgenesisDongleLicenser
 
         public ICommand ContinueCommand { get { return continueCommand; } }
 
-        readonly ReactiveCommand<object> continueCommand;
+        readonly ReactiveCommand<object, object> continueCommand;
 
         public IObservable<bool> Continued { get { return continued.AsObservable(); } }
 

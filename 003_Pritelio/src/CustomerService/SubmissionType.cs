@@ -1,0 +1,7 @@
+namespace Pritelio.CustomerService.Reporting
+{
+	public enum SubmissionType
+	{
+		OnlyViaWeb
+	}
+}
