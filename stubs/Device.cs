@@ -92,6 +92,9 @@ namespace Pritelio.Application.Security.HaspKey
             logins.RemoveAll(login => login.Key == key);
         }
 
+        /// <summary>
+        /// Unplugs every key and puts the drivers back.
+        /// </summary>
         public static void UnplugAll()
         {
             keys.Clear();
