@@ -239,6 +239,14 @@ namespace Pritelio.Application.Security.HaspKey
                 .FirstOrDefault();
         }
 
+        /// <summary>
+        /// Whether the given words, counted from a word address, lie in the key's memory.
+        /// </summary>
+        private static bool InMemory(EmulatedKey key, int word, int words)
+        {
+            return word >= 0 && (word + words) * 2 <= key.Memory.Length;
+        }
+
         private static int Access(EmulatedKey key, HaspService service, int value1, int value2,
             ref object parameter1, ref object parameter2, ref object parameter4)
         {
@@ -254,14 +262,14 @@ namespace Pritelio.Application.Security.HaspKey
                 case HaspService.HaspReadCommand:
                 case HaspService.Read:
                 case HaspService.ReadFile:
-                    if (value1 < 0 || value1 * 2 + 2 > key.Memory.Length)
+                    if (!InMemory(key, value1, 1))
                         return failed;
                     parameter2 = (key.Memory[value1 * 2] << 8) | key.Memory[value1 * 2 + 1];
                     return ok;
                 case HaspService.HaspWriteCommand:
                 case HaspService.Write:
                 case HaspService.WriteFile:
-                    if (value1 < 0 || value1 * 2 + 2 > key.Memory.Length)
+                    if (!InMemory(key, value1, 1))
                         return failed;
                     key.Memory[value1 * 2] = (byte)(value2 >> 8);
                     key.Memory[value1 * 2 + 1] = (byte)value2;
@@ -270,7 +278,7 @@ namespace Pritelio.Application.Security.HaspKey
                 case HaspService.ReadBlock:
                 case HaspService.ReadBlockInFile:
                 case HaspService.ReadRecord:
-                    if (value1 < 0 || (value1 + value2) * 2 > key.Memory.Length)
+                    if (!InMemory(key, value1, value2))
                         return failed;
                     Array.Copy(key.Memory, value1 * 2, (byte[])parameter4, 0, value2 * 2);
                     return ok;
@@ -278,7 +286,7 @@ namespace Pritelio.Application.Security.HaspKey
                 case HaspService.WriteBlock:
                 case HaspService.WriteBlockInFile:
                 case HaspService.EraseRecord:
-                    if (value1 < 0 || (value1 + value2) * 2 > key.Memory.Length)
+                    if (!InMemory(key, value1, value2))
                         return failed;
                     Array.Copy((byte[])parameter4, 0, key.Memory, value1 * 2, value2 * 2);
                     return ok;
