@@ -1,4 +1,6 @@
+using System.Reactive.Concurrency;
 using System.Windows;
+using ReactiveUI;
 
 namespace Pritelio.ProgenesisDongleLicenser
 {
@@ -7,6 +9,8 @@ namespace Pritelio.ProgenesisDongleLicenser
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			base.OnStartup(e);
+			// Commands made without an output scheduler notify and run their subscribers here.
+			RxApp.MainThreadScheduler = new DispatcherScheduler(Dispatcher);
 			// The first window made becomes the application's MainWindow.
 			new MainWindow().Show();
 		}

@@ -175,8 +175,8 @@ namespace Pritelio.ProgenesisDongleLicenser
 
             // Connect only after every property has subscribed, so none of them misses the first
             // emission.
-            currentDongles.Connect();
             dongleTypes.Connect();
+            currentDongles.Connect();
 
             this.sendSupportEmail = ReactiveCommand.Create<object, object>(parameter => parameter);
             sendSupportEmail.SubscribeChecked(
