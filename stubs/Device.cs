@@ -1,7 +1,10 @@
 // STAND-IN for the HASP device: the HASP driver and the physical keys that the key classes call
 // through Device.Hasp and Device.Close. Neither exists on this machine, so this class emulates
 // keys in memory. Nothing is plugged in by default; only a test's own call plugs a key in or
-// out, or serves one. Written from the key classes that call it.
+// out, or serves one. A network key is programmed while plugged in locally, then Serve moves it,
+// memory and all, to a key server. Its logins are its licences: a program number logs in for as
+// many users as were programmed for it, where NetHasp.NumberOfUsers reads them. Written from the
+// key classes that call it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,25 +18,22 @@ namespace Pritelio.Application.Security.HaspKey
     /// </summary>
     public sealed class EmulatedKey
     {
-        internal EmulatedKey(int password1, int password2, int idLow, int idHigh, int allowedUsers, string address)
+        internal EmulatedKey(int password1, int password2, int idLow, int idHigh)
         {
             Password1 = password1;
             Password2 = password2;
             IdLow = idLow;
             IdHigh = idHigh;
-            AllowedUsers = allowedUsers;
-            Address = address;
         }
 
         internal readonly int Password1;
         internal readonly int Password2;
         internal readonly int IdLow;
         internal readonly int IdHigh;
-        internal readonly int AllowedUsers;
         /// <summary>
         /// Null for a key plugged in locally, else the address it is served at.
         /// </summary>
-        internal readonly string Address;
+        internal string Address;
         internal readonly byte[] Memory = Erased(512);
         internal readonly byte[] Records = Erased(16);
         internal DateTime Clock = DateTime.Today;
@@ -55,6 +55,7 @@ namespace Pritelio.Application.Security.HaspKey
         private const int failed = 1;
         private const int noServer = 15;
         private const int noKey = 129;
+        private const int notProgrammed = 130;
         private const int tooManyUsers = 133;
 
         private static readonly List<EmulatedKey> keys = new List<EmulatedKey>();
@@ -73,17 +74,30 @@ namespace Pritelio.Application.Security.HaspKey
         /// <summary>
         /// Plugs in locally a key of the kind that the given key object opens.
         /// </summary>
-        public static EmulatedKey PlugIn(IHasp kind, int idLow, int idHigh, int allowedUsers = 1)
+        public static EmulatedKey PlugIn(IHasp kind, int idLow, int idHigh)
         {
-            return Add(kind, idLow, idHigh, allowedUsers, null);
+            // The key object's next call gives away the passwords of its kind.
+            capturing = true;
+            try
+            {
+                kind.HaveHaspDrivers();
+            }
+            finally
+            {
+                capturing = false;
+            }
+            var key = new EmulatedKey(capturedPassword1, capturedPassword2, idLow, idHigh);
+            keys.Add(key);
+            return key;
         }
 
         /// <summary>
-        /// Serves a key of the given kind at an address, as a key server would.
+        /// Moves a plugged-in key to the key server at an address; its local logins end.
         /// </summary>
-        public static EmulatedKey Serve(IHasp kind, string address, int idLow, int idHigh, int allowedUsers)
+        public static void Serve(EmulatedKey key, string address)
         {
-            return Add(kind, idLow, idHigh, allowedUsers, address);
+            logins.RemoveAll(login => login.Key == key);
+            key.Address = address;
         }
 
         public static void Unplug(EmulatedKey key)
@@ -100,23 +114,6 @@ namespace Pritelio.Application.Security.HaspKey
             keys.Clear();
             logins.Clear();
             DriversInstalled = true;
-        }
-
-        private static EmulatedKey Add(IHasp kind, int idLow, int idHigh, int allowedUsers, string address)
-        {
-            // The key object's next call gives away the passwords of its kind.
-            capturing = true;
-            try
-            {
-                kind.HaveHaspDrivers();
-            }
-            finally
-            {
-                capturing = false;
-            }
-            var key = new EmulatedKey(capturedPassword1, capturedPassword2, idLow, idHigh, allowedUsers, address);
-            keys.Add(key);
-            return key;
         }
 
         /// <summary>
@@ -185,7 +182,7 @@ namespace Pritelio.Application.Security.HaspKey
                         break;
                     }
                     parameter1 = logins.Count(l => l.Key == key && l.Value == programNumber);
-                    parameter2 = key.AllowedUsers;
+                    parameter2 = ProgrammedUsers(key, programNumber);
                     break;
                 default:
                     status = key == null ? noKey : Access(key, service, value1, value2, ref parameter1, ref parameter2, ref parameter4);
@@ -222,10 +219,25 @@ namespace Pritelio.Application.Security.HaspKey
                 if (key == null)
                     return noKey;
             }
-            if (logins.Count(l => l.Key == key && l.Value == programNumber) >= key.AllowedUsers)
+            var users = ProgrammedUsers(key, programNumber);
+            if (users == 0)
+                return notProgrammed;
+            if (logins.Count(l => l.Key == key && l.Value == programNumber) >= users)
                 return tooManyUsers;
             logins.Add(new KeyValuePair<EmulatedKey, int>(key, programNumber));
             return ok;
+        }
+
+        /// <summary>
+        /// The users programmed for a program number: the first byte of word 24 + 2 * (number - 1),
+        /// where NetHasp.NumberOfUsers reads them. A cleared 0xFF is none.
+        /// </summary>
+        private static int ProgrammedUsers(EmulatedKey key, int programNumber)
+        {
+            var word = 24 + (programNumber - 1) * 2;
+            if (!InMemory(key, word, 1) || key.Memory[word * 2] == 0xFF)
+                return 0;
+            return key.Memory[word * 2];
         }
 
         private static string ServerAddress()

@@ -20,7 +20,7 @@ namespace Security.Tests
             Device.UnplugAll();
         }
 
-        static AuthorizationResult Authorise(LeveledProduct product)
+        internal static AuthorizationResult Authorise(LeveledProduct product)
         {
             return new AuthorizationResult(new VendorAladdin(new AladdinAuthorizationValues(product), InstalledHasp.HaspQuestioner));
         }

@@ -29,6 +29,17 @@ namespace Security.Tests
             return new ConfigurationFile(new FileInfo(Path.Combine(folder.FullName, "nethasp.ini")));
         }
 
+        /// <summary>
+        /// Programs network key 5/6 locally, every level of each product for the users, then serves it.
+        /// </summary>
+        internal static void ServeKey(string address, int users, params ProductNumber[] products)
+        {
+            var emulated = Device.PlugIn(new NetHasp(null), 5, 6);
+            using (var key = new NetHasp(null))
+                key.ProgramMultipleProducts(ProductLevel.Full, users, products);
+            Device.Serve(emulated, address);
+        }
+
         [Fact]
         public void QuestionerFindsTheInstalledKeysAndAsksThemById()
         {
@@ -66,7 +77,7 @@ namespace Security.Tests
             WriteConfiguration(commonFolder, "keyserver.test");
             try
             {
-                Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 2);
+                ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron);
                 using (var installed = InstalledHasp.Installed())
                     Assert.Equal(HaspType.NetHasp, installed.HaspType);
                 Assert.Equal(new[] { "5/6" }, InstalledHasp.SecurityIds);
@@ -83,10 +94,38 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void VendorAladdinAuthorisesOnlyWhatTheServedKeyWasProgrammedFor()
+        {
+            var commonFolder = new Program.ApplicationDataFolder().CommonApplicationData;
+            WriteConfiguration(commonFolder, "keyserver.test");
+            try
+            {
+                ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron, ProductNumber.Lcms);
+                var lcms = new LeveledProduct(ProductNumber.Lcms, ProductLevel.Full);
+                using (var result = KeyTests.Authorise(lcms))
+                {
+                    Assert.True(result.Authorized);
+                    Assert.Equal("5/6", result.PublicSecurityKey);
+                    using (var secondUser = KeyTests.Authorise(lcms))
+                        Assert.False(secondUser.Authorized);
+                }
+
+                using (var result = KeyTests.Authorise(new LeveledProduct(ProductNumber.TT900, ProductLevel.Full)))
+                    Assert.False(result.Authorized);
+                using (var result = KeyTests.Authorise(lcms))
+                    Assert.True(result.Authorized);
+            }
+            finally
+            {
+                commonFolder.Delete(true);
+            }
+        }
+
+        [Fact]
         public void NetworkKeyIsProgrammedAndRunsProductsThroughItsServer()
         {
             var configuration = WriteConfiguration(folder, "keyserver.test");
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 2);
+            ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron);
             using (var key = new NetHasp(configuration))
             {
                 Assert.Equal(configuration.FullName, key.ConfigurationFile.FullName);
@@ -114,28 +153,32 @@ namespace Security.Tests
                 Assert.True(key.CanRunProduct(lcms));
                 var users = key.QueryNetHaspLicense(new HaspProduct(ProductDongleId.Lcms, ProductLevel.Light));
                 Assert.Equal(1, users.Value1);
-                Assert.Equal(2, users.Value2);
+                Assert.Equal(4, users.Value2);
                 Assert.False(key.CanRunProduct(new LeveledProduct(ProductDongleId.Lcms, 5, ProductLevel.Light)));
                 Assert.Equal(0, key.LastError);
             }
         }
 
         [Fact]
-        public void NetworkKeyRefusesMoreUsersThanItAllowsUntilOneIsReleased()
+        public void NetworkKeyRefusesMoreUsersThanWereProgrammedUntilOneIsReleased()
         {
             var configuration = WriteConfiguration(folder, "keyserver.test");
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 1);
+            ServeKey("keyserver.test", 2, ProductNumber.TT900);
             var product = new LeveledProduct(ProductNumber.TT900, ProductLevel.Full);
 
             var first = new NetHasp(configuration);
             Assert.True(first.CanRunProduct(product));
             using (var second = new NetHasp(configuration))
+            using (var third = new NetHasp(configuration))
             {
-                Assert.False(second.CanRunProduct(product));
-                Assert.Equal(133, second.LastError);
+                Assert.True(second.CanRunProduct(product));
+                Assert.False(third.CanRunProduct(product));
+                Assert.Equal(133, third.LastError);
 
                 first.Dispose();
-                Assert.True(second.CanRunProduct(product));
+                Assert.True(third.CanRunProduct(product));
+                Assert.False(third.CanRunProduct(new LeveledProduct(ProductNumber.Lcms, ProductLevel.Full)));
+                Assert.Equal(130, third.LastError);
             }
         }
 
@@ -148,6 +191,7 @@ namespace Security.Tests
                 Assert.Equal(15, key.LastError);
 
                 Device.PlugIn(new NetHasp(null), 8, 9);
+                key.ProgramProduct(1, ProductNumber.TT900, ProductLevel.Full);
                 Assert.True(key.PresentLocally());
                 Assert.True(key.Present());
                 Assert.Equal("8/9", key.SecurityId);
@@ -158,7 +202,7 @@ namespace Security.Tests
         [Fact]
         public void NetworkKeyWithoutConfigurationFileDoesNotLogIn()
         {
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 1);
+            ServeKey("keyserver.test", 1, ProductNumber.TT900);
             using (var key = new NetHasp(new ConfigurationFile(new FileInfo(Path.Combine(folder.FullName, "missing.ini")))))
             {
                 Assert.NotEqual(Path.Combine(folder.FullName, "missing.ini"), key.ConfigurationFile.FullName);
@@ -188,7 +232,7 @@ namespace Security.Tests
         {
             Assert.False(NetworkDongleFileInstall.IsDongleAvailable("keyserver.test"));
 
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 1);
+            ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron);
             Assert.False(NetworkDongleFileInstall.IsDongleAvailable("keyserver.test"));
 
             using (var key = new NetHasp(WriteConfiguration(folder, "keyserver.test")))

@@ -38,9 +38,9 @@ namespace Security.Tests
             }
         }
 
-        NetHasp ServedNetworkKey(int users)
+        NetHasp ServedNetworkKey()
         {
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, users);
+            NetworkKeyTests.ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron);
             return new NetHasp(NetworkKeyTests.WriteConfiguration(folder, "keyserver.test"));
         }
 
@@ -81,7 +81,7 @@ namespace Security.Tests
         [Fact]
         public void ProductReportForOneKeyGivesUsersAndReadErrors()
         {
-            using (var key = ServedNetworkKey(1))
+            using (var key = ServedNetworkKey())
             {
                 Assert.Equal("The dongle cannot be read.", HaspProductsCheck.CheckAllProductsFromHasp(key)["Progenesis QI"].Error);
 
@@ -128,18 +128,19 @@ namespace Security.Tests
         [Fact]
         public void NetworkDiagnosisFindsWhyTheServedKeyCannotRunAProduct()
         {
-            // A failed check keeps its login, so the retry that tells an embargo needs a second user.
-            using (var key = ServedNetworkKey(2))
+            using (var key = ServedNetworkKey())
             {
                 var diagnosis = new InstalledHaspDiagnosis(key, qiFull, ProductOptions.Csa);
                 diagnosis.Diagnose();
                 Assert.Equal(HaspProblem.NoDongle, diagnosis.LocalProblem);
-                Assert.Equal(HaspProblem.Embargo, diagnosis.NetworkProblem);
+                Assert.Equal(HaspProblem.NotProgrammed, diagnosis.NetworkProblem);
                 Assert.Equal("keyserver.test", diagnosis.ServerName);
                 Assert.True(diagnosis.NetworkProgrammable);
                 Assert.Equal(NetHaspTroubleshootingAction.OfferProgramming, diagnosis.NetHaspTroubleshootingAction);
 
-                key.ProgramMultipleProducts(ProductLevel.Full, 1, ProductNumber.WatersTransOmicsMetabolomics);
+                // A failed check keeps its login, so the retry that tells an embargo needs a second user.
+                key.ProgramMultipleProducts(ProductLevel.Full, 2, ProductNumber.WatersTransOmicsMetabolomics);
+                Assert.Equal(HaspProblem.Embargo, new NetHaspDiagnosis(key, new LeveledProduct(ProductDongleId.WatersTransOmicsMetabolomics, 4, ProductLevel.Full), ProductOptions.None).Diagnose());
                 Assert.Equal(HaspProblem.ProductOptions, new NetHaspDiagnosis(key, qiFull, ProductOptions.Csa).Diagnose());
                 key.ProgramOptions(OptionsBufferMaker.MakeOptionsBuffer(ProductOptions.Csa));
                 Assert.Equal(HaspProblem.None, new NetHaspDiagnosis(key, qiFull, ProductOptions.Csa).Diagnose());
@@ -165,7 +166,7 @@ namespace Security.Tests
             using (var key = new NetHasp(new ConfigurationFile(withoutServer)))
                 Assert.Equal(HaspProblem.BadConfig, new NetHaspDiagnosis(key, qiFull, ProductOptions.None).Diagnose());
 
-            Device.Serve(new MemoHasp1(), "keyserver.test", 1, 2, 1);
+            Device.Serve(Device.PlugIn(new MemoHasp1(), 1, 2), "keyserver.test");
             using (var key = new NetHasp(NetworkKeyTests.WriteConfiguration(folder, "keyserver.test")))
                 Assert.Equal(HaspProblem.NoDongle, new NetHaspDiagnosis(key, qiFull, ProductOptions.None).Diagnose());
 
@@ -222,12 +223,12 @@ namespace Security.Tests
         [Fact]
         public void LocallyPluggedNetworkKeyIsDiagnosedLocallyToo()
         {
-            Device.PlugIn(new NetHasp(null), 5, 6, 2);
+            Device.PlugIn(new NetHasp(null), 5, 6);
             using (var key = new NetHasp(NetworkKeyTests.WriteConfiguration(folder, "keyserver.test")))
             {
                 var diagnosis = new InstalledHaspDiagnosis(key, qiFull, ProductOptions.None);
                 diagnosis.Diagnose();
-                Assert.Equal(HaspProblem.Embargo, diagnosis.NetworkProblem);
+                Assert.Equal(HaspProblem.NotProgrammed, diagnosis.NetworkProblem);
                 Assert.Equal(HaspProblem.NotProgrammed, diagnosis.LocalNetHaspProblem);
                 Assert.Equal(NetHaspTroubleshootingAction.OfferProgramming, diagnosis.NetHaspTroubleshootingAction);
             }

@@ -102,7 +102,7 @@ namespace Security.Tests
         [Fact]
         public void NetworkKeyIsProgrammedFromAnUnencryptedStreamThroughItsServer()
         {
-            Device.Serve(new NetHasp(null), "keyserver.test", 5, 6, 1);
+            NetworkKeyTests.ServeKey("keyserver.test", 1, ProductNumber.RedDongleBaron);
             var stream = new MemoryStream();
             QiUpgrade("5/6", true).WriteUnencrypted(stream);
             using (var key = new NetHasp(NetworkKeyTests.WriteConfiguration(folder, "keyserver.test")))
