@@ -201,7 +201,9 @@ namespace Pritelio.Application.Security
         private void Read(Stream stream)
         {
             byte[] buffer = new byte[stream.Length];
-            stream.Read(buffer, 0, buffer.Length);
+            int read = 0, count;
+            while (read < buffer.Length && (count = stream.Read(buffer, read, buffer.Length - read)) > 0)
+                read += count;
             this.ReadFromBuffer(buffer);
         }
 
